@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Windows.Forms;
 using FirebirdSql.Data.FirebirdClient; 
 
@@ -23,7 +24,7 @@ namespace FireGenius
                 string DataPath = "";
                 // The database file is resolved against the current working directory, so the
                 // process must start from the folder holding FireGenius.fdb.
-                DataPath = Environment.CurrentDirectory + @"\FireGenius.fdb";
+                DataPath = System.IO.Path.Combine(Environment.CurrentDirectory, "FireGenius.fdb");
 
                 if (ApriChiudiConnessione(ref conn, "SYSDBA", "masterkey", DataPath, true))
                 {
@@ -53,7 +54,7 @@ namespace FireGenius
             try
             {
                 string DataPath = "";
-                DataPath = Environment.CurrentDirectory + @"\FireGenius.fdb";
+                DataPath = System.IO.Path.Combine(Environment.CurrentDirectory, "FireGenius.fdb");
                
                 if (ApriChiudiConnessione(ref conn, "SYSDBA", "masterkey", DataPath, true))
                 {
@@ -98,7 +99,7 @@ namespace FireGenius
                 {
                     string tmp = "";
                     for (int i = 0; i < ex.Errors.Count; i++)
-                        tmp = tmp + ex.Errors[i].Message + Environment.NewLine;
+                        tmp = tmp + ex.Errors.ElementAt(i).Message + Environment.NewLine;
                     MessageBox.Show("Errore ApriChiudiConnessione: " + tmp);
                     return false;
                 }
@@ -271,9 +272,9 @@ namespace FireGenius
 
                 int ID = 0;
 
-                // MAX always yields one row, so on a loop with no surveys the value is DBNull and
-                // Convert.ToInt32 gives 0, making the result 1.
-                if (myDataset.Tables["SP_MAX"].Rows.Count == 0)
+                // MAX always yields one row, so on a loop with no surveys the value is DBNull,
+                // which Convert.ToInt32 can't take, and the result is 1.
+                if (myDataset.Tables["SP_MAX"].Rows.Count == 0 || myDataset.Tables["SP_MAX"].Rows[0][0] == DBNull.Value)
                     return 1;
                 else
                     ID = Convert.ToInt32(myDataset.Tables["SP_MAX"].Rows[0][0]) + 1;
@@ -333,7 +334,8 @@ namespace FireGenius
                 myAdapter.Update(myDataset, "SP_DIRTY");
                 // The header is committed before any device row is written, so a failure in the
                 // loop leaves a saved header with only some of its rows.
-                transact.Commit();               
+                transact.Commit();
+                transact = null;
 
                 string stmt;
                 for (int i = 0; i < righe.Rows.Count; i++)

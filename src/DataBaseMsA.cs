@@ -21,7 +21,7 @@ namespace FireGenius
 
             try
             {
-                pathFile = System.Environment.CurrentDirectory + "\\FireGenius.mdb";
+                pathFile = Path.Combine(System.Environment.CurrentDirectory, "FireGenius.mdb");
 
                 // The database is looked up in the current working directory, which may differ
                 // from the program folder when the process is started from elsewhere.
@@ -55,7 +55,7 @@ namespace FireGenius
 
             try
             {
-                pathFile = System.Environment.CurrentDirectory + "\\FireGenius.mdb";
+                pathFile = Path.Combine(System.Environment.CurrentDirectory, "FireGenius.mdb");
 
                 if (ApriChiudiConnessione(ref myConn, "", "", pathFile, true))
                 {
@@ -270,10 +270,10 @@ namespace FireGenius
 
                 int iMAX = 0;
 
-                // An aggregate without GROUP BY normally returns one row even on an empty table,
-                // so this branch rarely runs; with no matching rows MAX is DBNull and
-                // Convert.ToInt32 gives 0, so the next ID is still 1.
-                if (ds.Tables["SP_MAX"].Rows.Count == 0)
+                // An aggregate without GROUP BY returns one row even on an empty table; with no
+                // matching rows MAX is DBNull, which Convert.ToInt32 can't take, so the next ID
+                // is 1.
+                if (ds.Tables["SP_MAX"].Rows.Count == 0 || ds.Tables["SP_MAX"].Rows[0][0] == DBNull.Value)
                 {
                     myConn.Close();
 
@@ -1017,7 +1017,7 @@ namespace FireGenius
 
             string pathFile = "";
             
-            pathFile = System.Environment.CurrentDirectory + "\\FireGenius.mdb";
+            pathFile = Path.Combine(System.Environment.CurrentDirectory, "FireGenius.mdb");
             
 
             if (ApriChiudiConnessione(ref myConn, "", "", pathFile, true))         // apre la connessione myConn

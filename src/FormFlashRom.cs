@@ -195,8 +195,8 @@ namespace FireGenius
 			catch (Exception Errore)
 			{
 
-				// Any exception while parsing also returns 0, the same value as a clean load.
-				return 0;
+				// Any exception while parsing is a failed load, like a bad checksum.
+				return 1;
 			}
 		}
 
@@ -753,6 +753,25 @@ namespace FireGenius
 			}
 		}
 
+		private bool Kernel_Command()
+		{
+			// Command 1168 puts the loop driver in its RAM monitor, sent like SetDriving's command 1167.
+			byte[] InBuf=new byte[256];
+			int inlen=1;
+			Comm MyComm=new Comm(general.ComParameter);
+			int rit=MyComm.Protocollo.write(ref InBuf,ref inlen,1168,0,100,10);
+			MyComm.close();
+			if (rit <=0) 
+			{
+				txtEsitoFlash.Text=txtEsitoFlash.Text+StringheFunct.CercaStringa(900,DatiGlobali.StringheGlobali,103,true)+Environment.NewLine;//Codice=103: Errore di comunicazione ...
+				txtEsitoFlash.Select(txtEsitoFlash.Text.Length,0);
+				txtEsitoFlash.ScrollToCaret();
+				txtEsitoFlash.Refresh();
+				return false;
+			}
+			return true;
+		}
+
 		private bool InviaFirmware()
 		{
 			Comm MyComm=new Comm(general.ComParameter);
@@ -766,13 +785,13 @@ namespace FireGenius
 			txtEsitoFlash.ScrollToCaret();
 			txtEsitoFlash.Refresh();
 			progressBar1.Minimum=0;
-			// The bar follows addr, which ends a little above 65536, so the maximum is set to
-			// 66000.
+			// The bar follows addr, which ends at 65536, so the maximum is set to 66000.
 			progressBar1.Maximum=66000;
 			progressBar1.Value=0;
 			// Each frame carries 128 image bytes behind a 4-byte header: a zero byte and the
 			// 24-bit address k in big-endian order. For k = 16384 the header is 00 00 40 00.
-			while (addr<=65575)
+			// The last frame is the one that ends at 0xFFFF, the end of Buffer's image.
+			while (addr<=65535)
 			{
 				int CheckS=0;
 				for (int t=addr;t<=addr+127;t++)

@@ -100,6 +100,7 @@ namespace FireGenius
             Cliente.Datamodifica = System.DateTime.Now;
             Cliente.Indirizzo = "";
             Cliente.Nome = "";
+            Cliente.Nazione = "";
             Cliente.Note = "";
             Cliente.Seriale = 0;
             Cliente.Tel1 = "";
