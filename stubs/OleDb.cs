@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb

@@ -6,28 +6,16 @@ using Xunit;
 namespace FireGenius.Tests
 {
 	/// <summary>
-	/// DataBaseFB on a fresh copy of the FireGenius.fdb that the build makes, in the working folder,
-	/// on Firebird's embedded engine, whose libfbembed.so Mono finds in the working folder, as it finds
-	/// the program's.
+	/// DataBaseFB on a fresh copy of the FireGenius.fdb that the build makes, in the working folder, on
+	/// Firebird's embedded engine (Mono finds libfbembed.so in the working folder, as for the program).
 	/// </summary>
-	public class DataBaseFBTest : IDisposable
+	public class DataBaseFBTest : CartellaDiLavoro
 	{
-		string Cartella=Path.Combine(Path.GetTempPath(),"FireGenius-"+Guid.NewGuid().ToString("N"));
-		string VecchiaCartella=Environment.CurrentDirectory;
 		string Fdb;
 
-		public DataBaseFBTest()
+		public DataBaseFBTest() : base("FireGenius.fdb","libfbembed.so")
 		{
-			Directory.CreateDirectory(Cartella);
 			Fdb=Path.Combine(Cartella,"FireGenius.fdb");
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"FireGenius.fdb"),Fdb);
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"libfbembed.so"),Path.Combine(Cartella,"libfbembed.so"));
-			Environment.CurrentDirectory=Cartella;
-		}
-
-		public void Dispose()
-		{
-			Environment.CurrentDirectory=VecchiaCartella;
 		}
 
 		[Fact]
@@ -46,7 +34,7 @@ namespace FireGenius.Tests
 			DataBaseFB Db=new DataBaseFB("",false);
 			Assert.Equal(1,Db.MaxID(7,Fdb,"TBL_RILEVAZ_DIRTY","ID_RILEVAZ"));
 
-			Assert.Equal(1,Db.SaveDirty(7,Fdb,new[] {"Rilevazione","Nota uno","Nota due"},DataBaseMsATest.Rilevazione()));
+			Assert.Equal(1,Db.SaveDirty(7,Fdb,new[] {"Rilevazione","Nota uno","Nota due"},Rilevazione()));
 			Assert.Equal(2,Db.MaxID(7,Fdb,"TBL_RILEVAZ_DIRTY","ID_RILEVAZ"));
 
 			DataTable Elenco=null;
@@ -56,12 +44,7 @@ namespace FireGenius.Tests
 
 			DataTable Righe=null;
 			Db.ApriRilevazioniDirtyRighe(7,Fdb,ref Righe,1);
-			Assert.Equal(2,Righe.Rows.Count);
-			DataRow Prima=Righe.Select("NUMDEVLOOP=4")[0], Seconda=Righe.Select("NUMDEVLOOP=9")[0];
-			Assert.Equal(new object[] {"L1-004","Corridoio primo pian","Zona 1",35,2,24.5,120,21,"Rilevazione","Nota uno","Nota due"},
-				new object[] {Prima["FISICO"],Prima["DESCRPUNTO"],Prima["DESCRZONA"],Convert.ToInt32(Prima["DIRTY"]),Convert.ToInt32(Prima["CALARM"]),
-					Convert.ToDouble(Prima["TENSION"]),Convert.ToInt32(Prima["SMOKE"]),Convert.ToInt32(Prima["TEMP"]),Prima["DESCRIZIONE"],Prima["NOTA1"],Prima["NOTA2"]});
-			Assert.Equal(new[] {0,0},new[] {Convert.ToInt32(Seconda["DIRTY"]),Convert.ToInt32(Seconda["SMOKE"])});
+			ControllaRighe(Righe);
 
 			Db.DeleteRilevazioniDirty(7,Fdb,1);
 			Db.ApriRilevazioniDirty(7,Fdb,ref Elenco);
@@ -75,7 +58,7 @@ namespace FireGenius.Tests
 		public void UnNumeroDiDispositivoOltre255Risponde_1()
 		{
 			DataBaseFB Db=new DataBaseFB("",false);
-			DataTable Righe=DataBaseMsATest.Rilevazione();
+			DataTable Righe=Rilevazione();
 			Righe.Rows[1][0]="300";
 			int Esito=0;
 			var Messaggi=Finestre.Esegui(() => Esito=Db.SaveDirty(7,Fdb,new[] {"","",""},Righe));

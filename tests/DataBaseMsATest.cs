@@ -8,23 +8,13 @@ namespace FireGenius.Tests
 	/// <summary>
 	/// DataBaseMsA on a fresh copy of the FireGenius.mdb that the build makes, in the working folder.
 	/// </summary>
-	public class DataBaseMsATest : IDisposable
+	public class DataBaseMsATest : CartellaDiLavoro
 	{
-		string Cartella=Path.Combine(Path.GetTempPath(),"FireGenius-"+Guid.NewGuid().ToString("N"));
-		string VecchiaCartella=Environment.CurrentDirectory;
 		string Mdb;
 
-		public DataBaseMsATest()
+		public DataBaseMsATest() : base("FireGenius.mdb")
 		{
-			Directory.CreateDirectory(Cartella);
 			Mdb=Path.Combine(Cartella,"FireGenius.mdb");
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"FireGenius.mdb"),Mdb);
-			Environment.CurrentDirectory=Cartella;
-		}
-
-		public void Dispose()
-		{
-			Environment.CurrentDirectory=VecchiaCartella;
 		}
 
 		static DataTable Query(string Sql)
@@ -32,16 +22,6 @@ namespace FireGenius.Tests
 			DataSet Ds=new DataSet();
 			new DataBaseMsA(Sql,true,ref Ds);
 			return Ds.Tables["Dataset"];
-		}
-
-		internal static DataTable Rilevazione()
-		{
-			DataTable Righe=new DataTable();
-			foreach (string Colonna in new[] {"Numero","Fisico","Punto","Zona","Dirty","Allarmi","Tensione","Smoke","Temp"})
-				Righe.Columns.Add(Colonna);
-			Righe.Rows.Add("4","L1-004","Corridoio primo piano lato nord","Zona 1","35","2","24.5","120","21");
-			Righe.Rows.Add("9","L1-009","Ufficio","Zona 2","x","0","23","ab","19");
-			return Righe;
 		}
 
 		[Fact]
@@ -83,12 +63,7 @@ namespace FireGenius.Tests
 
 			DataTable Righe=null;
 			Db.ApriRilevazioniDirtyRighe(7,Mdb,ref Righe,1);
-			Assert.Equal(2,Righe.Rows.Count);
-			DataRow Prima=Righe.Select("NUMDEVLOOP=4")[0], Seconda=Righe.Select("NUMDEVLOOP=9")[0];
-			Assert.Equal(new object[] {"L1-004","Corridoio primo pian","Zona 1",35,2,24.5,120,21,"Rilevazione","Nota uno","Nota due"},
-				new object[] {Prima["FISICO"],Prima["DESCRPUNTO"],Prima["DESCRZONA"],Convert.ToInt32(Prima["DIRTY"]),Convert.ToInt32(Prima["CALARM"]),
-					Convert.ToDouble(Prima["TENSION"]),Convert.ToInt32(Prima["SMOKE"]),Convert.ToInt32(Prima["TEMP"]),Prima["DESCRIZIONE"],Prima["NOTA1"],Prima["NOTA2"]});
-			Assert.Equal(new[] {0,0},new[] {Convert.ToInt32(Seconda["DIRTY"]),Convert.ToInt32(Seconda["SMOKE"])});
+			ControllaRighe(Righe);
 
 			Db.DeleteRilevazioniDirty(7,Mdb,1);
 			Db.ApriRilevazioniDirty(7,Mdb,ref Elenco);
