@@ -41,7 +41,6 @@ namespace FireGenius
 				{
 					Porta=new SerialPort(Parametri.SerialeLocale.NumPorta,Parametri.SerialeLocale.BaudRate,Parametri.SerialeLocale.Parity,Parametri.SerialeLocale.DataBits,Parametri.SerialeLocale.StopBit);
 					Porta.Handshake=Parametri.SerialeLocale.HandShake;
-					Porta.ReadTimeout=Parametri.TimeOut;
 					Porta.Open();
 					Flusso=Porta.BaseStream;
 				}
@@ -50,7 +49,6 @@ namespace FireGenius
 					string[] Indirizzo=Parametri.IPAddress.Split(':');
 					Client=new TcpClient(Indirizzo[0],Convert.ToInt32(Indirizzo[1]));
 					Flusso=Client.GetStream();
-					Flusso.ReadTimeout=Parametri.TimeOut;
 				}
 			}
 			catch (Exception)
