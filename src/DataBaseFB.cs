@@ -14,7 +14,7 @@ namespace FireGenius
     {
         /// <summary>
         /// Runs strSql only when isQuery is true and fills the result into myDs under the table
-        /// name "Dataset"; any failure is swallowed and myDs keeps whatever it already held.
+        /// name "Dataset"; any failure is shown and myDs keeps whatever it already held.
         /// </summary>
         public DataBaseFB(string strSql, bool isQuery, ref DataSet myDs)
         {
@@ -33,20 +33,21 @@ namespace FireGenius
                         FbDataAdapter adapter = new FbDataAdapter(strSql, conn);
                         adapter.Fill(myDs, "Dataset");
                         adapter.Dispose();
-                        conn.Close();
                     }
+                    conn.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 conn.Close();
+                MessageBox.Show(ex.Message);
                 return;
             }
         }
 
         /// <summary>
         /// Runs strSql as a non-query statement, but only when isQuery is true; errors are
-        /// swallowed without any report to the caller.
+        /// shown.
         /// </summary>
         public DataBaseFB(string strSql, bool isQuery)
         {
@@ -65,13 +66,14 @@ namespace FireGenius
                         comm.CommandType = System.Data.CommandType.Text;
                         comm.ExecuteNonQuery();
                         comm.Dispose();
-                        conn.Close();
                     }
+                    conn.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 conn.Close();
+                MessageBox.Show(ex.Message);
                 return;
             }
         }      
@@ -150,12 +152,13 @@ namespace FireGenius
                 myAdapter.Fill(myDataset, "SP_DIRTY");
 
                 righe = myDataset.Tables["SP_DIRTY"];
-
+                conn.Close();
             }
             catch (Exception ex)
             {
                 if ( transact != null)
                     transact.Rollback();
+                conn.Close();
                 MessageBox.Show(ex.Message);
             }
         }
@@ -188,12 +191,13 @@ namespace FireGenius
 
                 myCommand.Parameters.Add("@seriale", FbDbType.Integer).Value = seriale;
                 myCommand.ExecuteNonQuery();
-               
+                conn.Close();
             }
             catch (Exception ex)
             {
                 if ( transact != null)
                     transact.Rollback();
+                conn.Close();
                 MessageBox.Show(ex.Message);
             }
         }
@@ -232,12 +236,13 @@ namespace FireGenius
                 myAdapter.Fill(myDataset, "SP_DIRTY");
 
                 righe = myDataset.Tables["SP_DIRTY"];
-
+                conn.Close();
             }
             catch (Exception ex)
             {
                 if ( transact != null)
                     transact.Rollback();
+                conn.Close();
                 MessageBox.Show(ex.Message);
             }
         }
@@ -275,15 +280,17 @@ namespace FireGenius
                 // MAX always yields one row, so on a loop with no surveys the value is DBNull,
                 // which Convert.ToInt32 can't take, and the result is 1.
                 if (myDataset.Tables["SP_MAX"].Rows.Count == 0 || myDataset.Tables["SP_MAX"].Rows[0][0] == DBNull.Value)
-                    return 1;
+                    ID = 1;
                 else
                     ID = Convert.ToInt32(myDataset.Tables["SP_MAX"].Rows[0][0]) + 1;
+                conn.Close();
                 return ID;
             }
             catch (Exception)
             {
                 if (transact != null)
                     transact.Rollback();                
+                conn.Close();
                 return -1;
             }
         }
@@ -332,10 +339,6 @@ namespace FireGenius
 
                 myDataset.Tables["SP_DIRTY"].Rows.Add(NewRow);
                 myAdapter.Update(myDataset, "SP_DIRTY");
-                // The header is committed before any device row is written, so a failure in the
-                // loop leaves a saved header with only some of its rows.
-                transact.Commit();
-                transact = null;
 
                 string stmt;
                 for (int i = 0; i < righe.Rows.Count; i++)
@@ -400,12 +403,17 @@ namespace FireGenius
 
                     myCommand.ExecuteNonQuery();
                 }
+                // The header and its device rows are committed together, so a failure in the
+                // loop saves none of them.
+                transact.Commit();
+                conn.Close();
                 return ID;
             }
             catch (Exception ex)
             {
                 if (transact != null)
                     transact.Rollback();
+                conn.Close();
                 MessageBox.Show(ex.Message);
                 return -1;
             }

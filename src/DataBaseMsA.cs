@@ -12,7 +12,7 @@ namespace FireGenius
     {
         /// <summary>
         /// Runs strSql and fills myDs with a table named "Dataset" only when isQuery is true;
-        /// errors are swallowed and leave myDs unchanged.
+        /// errors are shown and leave myDs unchanged.
         /// </summary>
         public DataBaseMsA(string strSql, bool isQuery, ref DataSet myDs)
         {
@@ -33,20 +33,21 @@ namespace FireGenius
                         OleDbDataAdapter da = new OleDbDataAdapter(strSql, myConn);
                         da.Fill(myDs, "Dataset");
                         da.Dispose();
-                        myConn.Close ();
                     }
+                    myConn.Close ();
                 }
             }
             catch (Exception ee)
             {
                 myConn.Close ();
+                MessageBox.Show(ee.Message);
             }
         }
 
 
         /// <summary>
         /// Runs strSql as a non-query only when isQuery is true; with false the connection is
-        /// opened and then left open. Errors are swallowed.
+        /// only opened and closed. Errors are shown.
         /// </summary>
         public DataBaseMsA(string strSql, bool isQuery )
         {
@@ -69,13 +70,14 @@ namespace FireGenius
                         myCmd.ExecuteNonQuery();
 
                         myCmd.Dispose();
-                        myConn.Close ();
                     }
+                    myConn.Close ();
                 }
             }
             catch (Exception ee)
             {
                 myConn.Close ();
+                MessageBox.Show(ee.Message);
             }
         }
 
@@ -143,9 +145,10 @@ namespace FireGenius
                     " AND TBL_ROW_RILEVAZ_DIRTY.ID_LOOP=" + seriale2;
 
                 OleDbDataAdapter objAdp = new OleDbDataAdapter(miaSTringa, myConn);
-                // The connection is not closed on this path.
                 objAdp.Fill(ds, "SP_DIRTY");
                 righe = ds.Tables["SP_DIRTY"];
+
+                myConn.Close();
 
 
 
@@ -154,6 +157,7 @@ namespace FireGenius
             {
 
                 MessageBox.Show(e.Message);
+                myConn.Close();
 
             }
 
@@ -202,6 +206,7 @@ namespace FireGenius
             {
 
                 MessageBox.Show(e.Message);
+                myConn.Close();
             }
 
 
@@ -365,17 +370,13 @@ namespace FireGenius
                 objAdp.Update(ds, "SP_DIRTY");
 
               
-                // The transaction covers only the header row. The detail rows below are inserted
-                // after the commit, so a failure partway through leaves a header with only some of
-                // its rows, and -1 is returned even though the header is saved.
-                t1.Commit();
-
-               
+                // The transaction covers the header row and the detail rows below; a failure
+                // partway through closes the connection, which rolls them all back.
 
                 for (int i = 0; i < righe.Rows.Count; i++)
                 {
 
-                    OleDbCommand myCmd = myConn.CreateCommand();
+                    OleDbCommand myCmd = new OleDbCommand("", myConn, t1);
                     miaSTringa = "INSERT INTO  TBL_ROW_RILEVAZ_DIRTY" +
                         " (ID_RILEVAZ, NUMDEVLOOP, ID_LOOP, FISICO, DESCRPUNTO, DESCRZONA, DIRTY, CALARM, TENSION, SMOKE, TEMP)" +
                         " VALUES(" + File;
@@ -456,7 +457,7 @@ namespace FireGenius
                 }
 
                 
-
+                t1.Commit();
 
                 myConn.Close();
 

@@ -32,6 +32,10 @@ namespace FireGenius
 			openFileDialog1.RestoreDirectory=true;
 			if (openFileDialog1.ShowDialog()==DialogResult.OK)
 			{
+				// Each load starts from an empty image with Ok disabled, so nothing of an earlier
+				// file is flashed.
+				btOk.Enabled=false;
+				Array.Clear(Buffer,0,Buffer.Length);
 				if (TipoFlash=="LoopDriver") 
 				{
 					// The Ok button is enabled only when the loader returns 0. Any other TipoFlash
@@ -75,65 +79,75 @@ namespace FireGenius
 			int Indice;
 			//Controllo  il Checksum
 			StreamReader SR = File.OpenText(Nomefile);
-			while((RigaLetta = SR.ReadLine()) != null)
+			try
 			{
-				if (RigaLetta=="")
+				while((RigaLetta = SR.ReadLine()) != null)
 				{
-				}
-				else
-				{
-					// Only S1 records are loaded. S0, S9 and other record types are skipped
-					// without checks.
-					if (RigaLetta[0]=='S')
+					if (RigaLetta=="")
 					{
-						if (RigaLetta[1]=='1')
+					}
+					else
+					{
+						// Only S1 records are loaded. S0, S9 and other record types are skipped
+						// without checks.
+						if (RigaLetta[0]=='S')
 						{
-
-							// The S1 count byte covers the 2 address bytes and the checksum byte,
-							// hence the -3. A count of 0x13 (19) gives 16 data bytes.
-							DimRigaBytes=Convert.ToInt32(RigaLetta.Substring(2,2),16)-3;
-							AddressHex=Convert.ToInt32(RigaLetta.Substring(4,4),16);
-							ChecSum=0;
-							//sommo i contenuti della riga per il successivo check sum:
-							//prima me calcolo quanti caratteri sono per la riga:
-							//contenuto dell'indirizzo...
-							for(Indice=0;Indice<3;Indice=Indice+1) ChecSum+=System.Convert.ToByte(RigaLetta.Substring(2+Indice*2,2),16);;
-
-							//riempio il buffer con gli S1:
-							for(Indice=0;Indice<DimRigaBytes;Indice=Indice+1)
+							if (RigaLetta[1]=='1')
 							{
-								Valore=System.Convert.ToByte( RigaLetta.Substring(8+Indice*2,2),16);
-								// The data is placed at its own 16-bit address, so the image keeps
-								// the file's layout. Records in any order simply overwrite earlier
-								// ones.
-								Buffer[AddressHex]=Valore;
-								ChecSum+=Valore;
-								AddressHex++;
-							}
-							//calcolo il valore di check sum complemento a 1:
-							ChecSum=Convert.ToByte(ChecSum^255);
-							// The checksum pair sits right after the data, at character 8 + 2 ×
-							// data bytes.
-							if (System.Convert.ToInt32(RigaLetta.Substring(8+DimRigaBytes*2,2),16)!=ChecSum)
-							{
-								MessageBox.Show(StringheFunct.CercaStringa(900,DatiGlobali.StringheGlobali,119,true)+"!",Application.ProductName,MessageBoxButtons.OK,MessageBoxIcon.Warning);
-								//Codice=900: ERRORE...ERROR!
-								//Codice=119: Errore checksum
-								SR.Close();
-								// The first bad record stops the load. Bytes from records read
-								// before it are left in Buffer.
-								return 1;								
+
+								// The S1 count byte covers the 2 address bytes and the checksum byte,
+								// hence the -3. A count of 0x13 (19) gives 16 data bytes.
+								DimRigaBytes=Convert.ToInt32(RigaLetta.Substring(2,2),16)-3;
+								AddressHex=Convert.ToInt32(RigaLetta.Substring(4,4),16);
+								ChecSum=0;
+								//sommo i contenuti della riga per il successivo check sum:
+								//prima me calcolo quanti caratteri sono per la riga:
+								//contenuto dell'indirizzo...
+								for(Indice=0;Indice<3;Indice=Indice+1) ChecSum+=System.Convert.ToByte(RigaLetta.Substring(2+Indice*2,2),16);;
+
+								//riempio il buffer con gli S1:
+								for(Indice=0;Indice<DimRigaBytes;Indice=Indice+1)
+								{
+									Valore=System.Convert.ToByte( RigaLetta.Substring(8+Indice*2,2),16);
+									// The data is placed at its own 16-bit address, so the image keeps
+									// the file's layout. Records in any order simply overwrite earlier
+									// ones.
+									Buffer[AddressHex]=Valore;
+									ChecSum+=Valore;
+									AddressHex++;
+								}
+								//calcolo il valore di check sum complemento a 1:
+								ChecSum=Convert.ToByte(ChecSum^255);
+								// The checksum pair sits right after the data, at character 8 + 2 ×
+								// data bytes.
+								if (System.Convert.ToInt32(RigaLetta.Substring(8+DimRigaBytes*2,2),16)!=ChecSum)
+								{
+									MessageBox.Show(StringheFunct.CercaStringa(900,DatiGlobali.StringheGlobali,119,true)+"!",Application.ProductName,MessageBoxButtons.OK,MessageBoxIcon.Warning);
+									//Codice=900: ERRORE...ERROR!
+									//Codice=119: Errore checksum
+									SR.Close();
+									// The first bad record stops the load. Bytes from records read
+									// before it are left in Buffer.
+									return 1;								
+								}
 							}
 						}
 					}
 				}
+				SR.Close();
+				return 0;
 			}
-			SR.Close();
-			return 0;
+			catch (Exception Errore)
+			{
+				// A record that does not parse is a failed load, like a bad checksum.
+				SR.Close();
+				return 1;
+			}
 		}
 
 		private byte FillBufferDriver(string Nomefile)
 		{
+			StreamReader SR=null;
 			try
 			{
 				//prima devo riempire il buffer..
@@ -143,7 +157,7 @@ namespace FireGenius
 				int AddressHex;
 				int Indice;
 				//Controllo  il Checksum
-				StreamReader SR = File.OpenText(Nomefile);
+				SR = File.OpenText(Nomefile);
 				while((RigaLetta = SR.ReadLine()) != null)
 				{
 					if (RigaLetta=="")
@@ -196,6 +210,7 @@ namespace FireGenius
 			{
 
 				// Any exception while parsing is a failed load, like a bad checksum.
+				if (SR!=null) SR.Close();
 				return 1;
 			}
 		}
@@ -501,6 +516,7 @@ namespace FireGenius
 					txtEsitoFlash.Select(txtEsitoFlash.Text.Length,0);
 					txtEsitoFlash.ScrollToCaret();
 					txtEsitoFlash.Refresh();
+					MyComm.close();
 					return false;
 				}
 
@@ -676,6 +692,7 @@ namespace FireGenius
 					txtEsitoFlash.Select(txtEsitoFlash.Text.Length,0);
 					txtEsitoFlash.ScrollToCaret();
 					txtEsitoFlash.Refresh();
+					MyComm.close();
 					return false;
 				}
 				
@@ -687,6 +704,7 @@ namespace FireGenius
 					txtEsitoFlash.Select(txtEsitoFlash.Text.Length,0);
 					txtEsitoFlash.ScrollToCaret();
 					txtEsitoFlash.Refresh();
+					MyComm.close();
 					if (StringheFunct.CercaStringa(900,DatiGlobali.StringheGlobali,111,true)!="") 
 					{
 						MessageBox.Show(StringheFunct.CercaStringa(900,DatiGlobali.StringheGlobali,111,true),Application.ProductName,MessageBoxButtons.OK,MessageBoxIcon.Information);
@@ -749,7 +767,7 @@ namespace FireGenius
 			}
 			catch (Exception Errore)
 			{
-				
+				MessageBox.Show(Errore.Message,Application.ProductName,MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
 		}
 

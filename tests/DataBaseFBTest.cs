@@ -18,6 +18,15 @@ namespace FireGenius.Tests
 			Fdb=Path.Combine(Cartella,"FireGenius.fdb");
 		}
 
+		// The attachments open beside this one. A closed connection waits in the pool: at most the one
+		// that SaveDirty's MaxID opened while SaveDirty's own was open.
+		static int CollegamentiAperti()
+		{
+			DataSet Ds=new DataSet();
+			new DataBaseFB("SELECT COUNT(*) FROM MON$ATTACHMENTS WHERE MON$SYSTEM_FLAG=0 AND MON$ATTACHMENT_ID<>CURRENT_CONNECTION",true,ref Ds);
+			return Convert.ToInt32(Ds.Tables["Dataset"].Rows[0][0]);
+		}
+
 		[Fact]
 		public void ICostruttoriEseguonoIstruzioneEQuerySulDatabaseDellaCartella()
 		{
@@ -52,10 +61,11 @@ namespace FireGenius.Tests
 			Db.ApriRilevazioniDirtyRighe(7,Fdb,ref Righe,1);
 			Assert.Empty(Righe.Rows);
 			Assert.Equal(1,Db.MaxID(7,Fdb,"TBL_RILEVAZ_DIRTY","ID_RILEVAZ"));
+			Assert.InRange(CollegamentiAperti(),0,1);
 		}
 
 		[Fact]
-		public void UnNumeroDiDispositivoOltre255Risponde_1()
+		public void UnNumeroDiDispositivoOltre255Risponde_1ENonSalvaLaRilevazione()
 		{
 			DataBaseFB Db=new DataBaseFB("",false);
 			DataTable Righe=Rilevazione();
@@ -65,6 +75,7 @@ namespace FireGenius.Tests
 
 			Assert.Equal(-1,Esito);
 			Assert.Single(Messaggi);
+			Assert.Equal(1,Db.MaxID(7,Fdb,"TBL_RILEVAZ_DIRTY","ID_RILEVAZ"));
 		}
 	}
 }

@@ -73,6 +73,18 @@ namespace FireGenius.Tests
 		}
 
 		[Fact]
+		public void UnNumeroDiDispositivoOltre255Risponde_1ENonSalvaLaRilevazione()
+		{
+			DataBaseMsA Db=new DataBaseMsA("",false);
+			DataTable Righe=Rilevazione();
+			Righe.Rows[1][0]="300";
+
+			Assert.Equal(-1,Db.SaveDirty(7,Mdb,new[] {"","",""},Righe));
+			Assert.Empty(Query("SELECT * FROM TBL_RILEVAZ_DIRTY").Rows);
+			Assert.Empty(Query("SELECT * FROM TBL_ROW_RILEVAZ_DIRTY").Rows);
+		}
+
+		[Fact]
 		public void UnSalvataggioSuUnFileCheNonCeRisponde_1()
 		{
 			DataBaseMsA Db=new DataBaseMsA("",false);

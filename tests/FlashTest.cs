@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -20,6 +21,7 @@ namespace FireGenius.Tests
 	public class Pannello : IDisposable
 	{
 		public string Impostazioni=Path.Combine(Path.GetTempPath(),"FireGenius-"+Guid.NewGuid().ToString("N")+".cfg");
+		public int Porta;
 		BlockingCollection<string> Righe=new BlockingCollection<string>();
 		Process Processo;
 
@@ -27,7 +29,7 @@ namespace FireGenius.Tests
 		{
 			TcpListener Libera=new TcpListener(IPAddress.Loopback,0);
 			Libera.Start();
-			int Porta=((IPEndPoint)Libera.LocalEndpoint).Port;
+			Porta=((IPEndPoint)Libera.LocalEndpoint).Port;
 			Libera.Stop();
 			File.WriteAllText(Impostazioni,"Lingua=ITA\nTipoComm=1\nIPAddress=127.0.0.1:"+Porta+"\nTimeOut=300\nMaxTent=2\n"+
 				"Punto=1,1,1,00010001\nPunto=2,1,1,00010002\nPunto=3,1,1,00010003\n");
@@ -105,6 +107,12 @@ namespace FireGenius.Tests
 			Assert.Equal(File,Finestre.Campo<Label>(Form,"lblNomeFile").Text);
 		}
 
+		// I collegamenti di questo processo alla centrale ancora aperti
+		int CollegamentiAperti()
+		{
+			return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections().Count(c => c.RemoteEndPoint.Port==Pannello.Porta && c.State==TcpState.Established);
+		}
+
 		string Atteso(string Inizio,params int[] Intervalli)
 		{
 			byte[] Ricevuti=new byte[0];
@@ -129,12 +137,15 @@ namespace FireGenius.Tests
 			Assert.Equal(new[] {"Riprogrammazione dispositivo effettuata con successo! Si consiglia il ripristino dei valori di fabbrica!"},Messaggi);
 			Assert.Equal(Atteso("Dispositivo "+NDevice+": pagine 128, byte 16384",0x8000,0xBFFF),Pannello.Attendi("Dispositivo"));
 			Assert.True(Form.IsDisposed);
+			Assert.Equal(0,CollegamentiAperti());
 		}
 
 		[Fact]
-		public void UnChecksumErratoNelFileS19LasciaOkSpento()
+		public void UnChecksumErratoNelFileS19SpegneOk()
 		{
 			FormFlashRom Form=Apri("Device",1);
+			Carica(Form,ScriviFile("dispositivo.s19",'1',0x8000,0xC000));
+			Assert.True(Finestre.Campo<Button>(Form,"btOk").Enabled);
 			string File=ScriviFile("guasto.s19",'1',0x8000,0x8100,3);
 
 			var Messaggi=Finestre.Esegui(() => Finestre.Campo<Button>(Form,"btCarica").PerformClick(),Finestre.Campo<OpenFileDialog>(Form,"openFileDialog1"),File);
@@ -144,12 +155,14 @@ namespace FireGenius.Tests
 			Form.Close();
 		}
 
-		[Fact]
-		public void UnFileMotMalformatoLasciaOkSpento()
+		[Theory]
+		[InlineData("LoopDriver","guasto.mot","S2140024GG")]
+		[InlineData("Device","guasto.s19","S1130024GG")]
+		public void UnFileMalformatoLasciaOkSpento(string TipoFlash,string Nome,string Riga)
 		{
-			FormFlashRom Form=Apri("LoopDriver",0);
-			string File=Path.Combine(Cartella,"guasto.mot");
-			System.IO.File.WriteAllText(File,"S2140024GG\n");
+			FormFlashRom Form=Apri(TipoFlash,1);
+			string File=Path.Combine(Cartella,Nome);
+			System.IO.File.WriteAllText(File,Riga+"\n");
 
 			Carica(Form,File);
 
